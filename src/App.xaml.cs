@@ -1,5 +1,4 @@
 using System.Windows;
-using FactoryTool.Models;
 using System.Windows.Threading;
 
 namespace FactoryTool
