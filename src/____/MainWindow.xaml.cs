@@ -178,6 +178,14 @@ namespace FactoryTool
         /// </summary>
         private void UpdtaeSN()
         {
+            by281.ReadSN(1000, (OperationResult ar) =>
+            {
+                _sn = "" + ar;
+                lb_SN.Dispatcher.Invoke(new Action(() =>
+                {
+                    lb_SN.Content = _sn;
+                }));
+            });
         }
 
         /// <summary>
@@ -525,7 +533,7 @@ namespace FactoryTool
                     {
                         lb_status.Dispatcher.Invoke(new Action(() =>
                         {
-                            lb_status.Content = this.FindResource("t_setDensitySuccess");
+                            lb_status.Content = this.FindResource("t_setDensityFailed");
                             lb_status.Foreground = System.Windows.Media.Brushes.Red;
                         }));
                     }
