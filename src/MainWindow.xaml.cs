@@ -239,7 +239,7 @@ namespace FactoryTool
                     _density = density[0];
                     cBox_Density.Dispatcher.Invoke(new Action(() =>
                     {
-                        cBox_Density.SelectedIndex = (int)(density[0]-1);
+                        cBox_Density.SelectedIndex = density[0]-1;
                     }));
                 }
             });
